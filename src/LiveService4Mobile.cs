@@ -444,7 +444,7 @@ namespace Kingdee.K3.Mobile.Live.WebApi.ServicesStub
             {
                 List<long> themeIds = userConfig.Value.OrderBy(x => x.Value.Order).Select(x => x.Key).ToList();
                 int index = themeIds.IndexOf(themeId);
-                int moveMax = direction == LiveEnums.MoveDirection.Left ? index : themeIds.Count - index + 1;
+                int moveMax = direction == LiveEnums.MoveDirection.Left ? index : themeIds.Count - index - 1;
                 if (number > moveMax)
                 {
                     throw new KDUserFriendlyException(104, "移动数量不能超过当前可移动的数量，请检查。");
