@@ -81,7 +81,7 @@ namespace Kingdee.K3.Mobile.Live.WebApi.ServicesStub
                 {
                     throw new LiveException(ErrorCode.Paramateres_Null, new string[] { "cardId,themeId" });
                 }
-                if (!IsHaveThemeRight(requestParams.ThemeId, requestParams.ThemeId, true))
+                if (!IsHaveThemeRight(requestParams.ThemeId, requestParams.CardId, true))
                 {
                     throw new LiveException(ErrorCode.VetifyPermissionFailed);
                 }
@@ -498,7 +498,7 @@ namespace Kingdee.K3.Mobile.Live.WebApi.ServicesStub
             else
             {
                 config.HideTime = null;
-                config.Order = userConfig.Value.Values.Count > 0 ? userConfig.Value.Values.Where(x => !x.Hide).Max(x => x.Order) + 1 : 1;
+                config.Order = userConfig.Value.Values.Count > 0 ? userConfig.Value.Values.Where(x => !x.Hide).Select(x => x.Order).DefaultIfEmpty(0).Max() + 1 : 1;
             }
 
             userConfig.Value[themeId] = config;
@@ -608,7 +608,7 @@ namespace Kingdee.K3.Mobile.Live.WebApi.ServicesStub
                         view.Model.CreateNewEntryRow("FSubscribeUserEntry");
                         int lastIndex = view.Model.GetEntryRowCount("FSubscribeUserEntry") - 1;
                         view.Model.SetValue("FSubscribeUserId", Context.UserId, lastIndex);
-                        view.Model.SetValue("FSubscribeUserDate", TimeServiceHelper.GetSystemDateTime(Context));
+                        view.Model.SetValue("FSubscribeUserDate", TimeServiceHelper.GetSystemDateTime(Context), lastIndex);
                         subscribeUserEntry[Context.UserId] = subscribeUserEntrys[lastIndex];
                     }
                 }
@@ -625,7 +625,7 @@ namespace Kingdee.K3.Mobile.Live.WebApi.ServicesStub
                     view.Model.CreateNewEntryRow("FUnsubscribeUserEntry");
                     int lastIndex = view.Model.GetEntryRowCount("FUnsubscribeUserEntry") - 1;
                     view.Model.SetValue("FUnSubscribeUserId", Context.UserId, lastIndex);
-                    view.Model.SetValue("FUnSubscribeUserDate", TimeServiceHelper.GetSystemDateTime(Context));
+                    view.Model.SetValue("FUnSubscribeUserDate", TimeServiceHelper.GetSystemDateTime(Context), lastIndex);
                     unsubscribeUserEntry[Context.UserId] = unsubscribeUserEntrys[lastIndex];
                 }
                 theme.IsSubscribe = isSubscribe;
@@ -665,6 +665,10 @@ namespace Kingdee.K3.Mobile.Live.WebApi.ServicesStub
             var dataObject = BusinessDataServiceHelper.Load(Context, metaData.BusinessInfo.GetDynamicObjectType(), para);
             var dataObjectF = dataObject.FirstOrDefault();
             if (dataObjectF == null) { return false; }
+            if (isValideCard && !dataObjectF.GetPropertyValue<DynamicObjectCollection>("AnalysisThemeEntry", null).Any(x => x.GetPropertyValue<long>("CardId_Id", 0).ToString() == cardId))
+            {
+                return false;
+            }
             bool isPrivateTheme = !dataObjectF.GetPropertyValue<bool>("Public", false);
             if (isPrivateTheme)//私有主题不公开，需要判断是否已经取消订阅
             {

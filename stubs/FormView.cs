@@ -42,8 +42,6 @@ namespace Kingdee.BOS.Core.DynamicForm
     {
         private DynamicObjectCollection lastEntry;
 
-        private DynamicObject lastRow;
-
         /// <summary>
         /// 数据对象
         /// </summary>
@@ -55,8 +53,7 @@ namespace Kingdee.BOS.Core.DynamicForm
         public void CreateNewEntryRow(string entryKey)
         {
             lastEntry = DataObject.GetPropertyValue<DynamicObjectCollection>(entryKey.Substring(1), null);
-            lastRow = new DynamicObject();
-            lastEntry.Add(lastRow);
+            lastEntry.Add(new DynamicObject());
         }
 
         /// <summary>
@@ -68,11 +65,11 @@ namespace Kingdee.BOS.Core.DynamicForm
         }
 
         /// <summary>
-        /// 给最后新增的分录行赋值
+        /// 不指定行时，给最后新增行所在分录的第0行赋值
         /// </summary>
         public void SetValue(string key, object value)
         {
-            Set(lastRow, key, value);
+            SetValue(key, value, 0);
         }
 
         /// <summary>

@@ -78,6 +78,7 @@ namespace Kingdee.K3.Mobile.Live.Tests
             Assert.Equal((int)ErrorCode.Paramateres_Null, Code(() => service.GetCardSimple(new ReportCardQueryParams() { CardId = "2001", ThemeId = "" })));
             Assert.Equal((int)ErrorCode.VetifyPermissionFailed, Code(() => Service(dataCenter, 100003).GetCardFrame("1005", "2001")));
             Assert.Equal((int)ErrorCode.VetifyPermissionFailed, Code(() => service.GetCard(new ReportCardQueryParams() { CardId = "2001", ThemeId = "9999" })));
+            Assert.Equal((int)ErrorCode.VetifyPermissionFailed, Code(() => service.GetCard(new ReportCardQueryParams() { CardId = "2001", ThemeId = "1003" })));
             Assert.Equal((int)ErrorCode.System_Error, Code(() => service.GetBillList(new BillListCardQueryParams() { CardId = "9" })));
         }
 

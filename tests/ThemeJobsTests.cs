@@ -2,6 +2,8 @@ using Kingdee.K3.Core.Mobile.Objects;
 using Kingdee.K3.Mobile.Live.Core.Enums;
 using Kingdee.K3.Mobile.Live.Core.Objects;
 using Kingdee.K3.Mobile.ServiceHelper;
+using Newtonsoft.Json.Linq;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
@@ -96,6 +98,21 @@ namespace Kingdee.K3.Mobile.Live.Tests
             theme = service.GetThemeStore(LiveEnums.ThemeType.CustomTheme).Single();
             Assert.False(theme.IsSubscribe);
             Assert.Equal(1, theme.SubscribeNumber);
+        }
+
+        [Fact]
+        public void SubscribingDatesTheNewEntryRowAndKeepsEarlierDates()
+        {
+            var data = Load();
+            Service(data).SubscribeThemes(1001, true);
+            Service(data, 100002).SubscribeThemes(1003, false);
+
+            JArray subscribed = (JArray)data.Rows("LIVE_AnalysisTheme").Single(x => x.Value<long>("Id") == 1001)["SubscribeUserEntry"];
+            JArray unsubscribed = (JArray)data.Rows("LIVE_AnalysisTheme").Single(x => x.Value<long>("Id") == 1003)["UnsubscribeUserEntry"];
+            Assert.Equal(new DateTime(2026, 1, 10, 9, 0, 0), subscribed[0].Value<DateTime?>("SubscribeUserDate"));
+            Assert.NotNull(subscribed[1].Value<DateTime?>("SubscribeUserDate"));
+            Assert.Equal(new DateTime(2026, 1, 20, 9, 0, 0), unsubscribed[0].Value<DateTime?>("UnSubscribeUserDate"));
+            Assert.NotNull(unsubscribed[1].Value<DateTime?>("UnSubscribeUserDate"));
         }
     }
 }
