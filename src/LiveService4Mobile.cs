@@ -92,7 +92,7 @@ namespace Kingdee.K3.Mobile.Live.WebApi.ServicesStub
                     (Context, cardConfig, requestParams, false, true);
 
 
-                LiveReportCard liveReportCard = reportCardService.GetCardData() as LiveReportCard;
+                LiveReportCard liveReportCard = reportCardService.GetCardData();
 
                 return new DefaultApiDecorater(liveReportCard, cardConfig.CartTitle);
             }
@@ -135,7 +135,7 @@ namespace Kingdee.K3.Mobile.Live.WebApi.ServicesStub
                       (Context, cardConfig, requestParams, false, false);
 
 
-                  LiveReportCard liveReportCard = reportCardService.GetCardData() as LiveReportCard;
+                  LiveReportCard liveReportCard = reportCardService.GetCardData();
 
                   return new DefaultApiDecorater(liveReportCard, cardConfig.CartTitle);
               }
@@ -240,7 +240,7 @@ namespace Kingdee.K3.Mobile.Live.WebApi.ServicesStub
 
                 LiveReportCardFrameService<LiveReportCard, LiveReportData> reportCardFrameService = new LiveReportCardFrameService<LiveReportCard, LiveReportData>(cardConfig);
 
-                LiveReportCard liveReportCard = reportCardFrameService.GetCardData() as LiveReportCard;
+                LiveReportCard liveReportCard = reportCardFrameService.GetCardData();
 
                 return new DefaultApiDecorater(liveReportCard, cardConfig.CartTitle);
             }
@@ -278,7 +278,7 @@ namespace Kingdee.K3.Mobile.Live.WebApi.ServicesStub
                     billListService = new LiveBillListCardService<LiveBillListCard, LiveBillListData>
                     (Context, cardConfig, requestParams);
 
-                LiveBillListCard liveBillCard = billListService.GetCardData() as LiveBillListCard;
+                LiveBillListCard liveBillCard = billListService.GetCardData();
                 return new DefaultApiDecorater(liveBillCard, cardConfig.CartTitle);
             }
             catch (LiveException ex)
@@ -663,24 +663,24 @@ namespace Kingdee.K3.Mobile.Live.WebApi.ServicesStub
             para.SqlParams.Add(new SqlParam("@FID", KDDbType.Int64, themeIdValue));
             var metaData = FormMetaDataCache.GetCachedFormMetaData(Context, "LIVE_AnalysisTheme");
             var dataObject = BusinessDataServiceHelper.Load(Context, metaData.BusinessInfo.GetDynamicObjectType(), para);
-            var dataObjectF = dataObject.FirstOrDefault();
-            if (dataObjectF == null) { return false; }
-            if (isValideCard && !dataObjectF.GetPropertyValue<DynamicObjectCollection>("AnalysisThemeEntry", null).Any(x => x.GetPropertyValue<long>("CardId_Id", 0).ToString() == cardId))
+            var theme = dataObject.FirstOrDefault();
+            if (theme == null) { return false; }
+            if (isValideCard && !theme.GetPropertyValue<DynamicObjectCollection>("AnalysisThemeEntry", null).Any(x => x.GetPropertyValue<long>("CardId_Id", 0).ToString() == cardId))
             {
                 return false;
             }
-            bool isPrivateTheme = !dataObjectF.GetPropertyValue<bool>("Public", false);
+            bool isPrivateTheme = !theme.GetPropertyValue<bool>("Public", false);
             if (isPrivateTheme)//私有主题不公开，需要判断是否已经取消订阅
             {
-                Dictionary<long, DynamicObject> unsubscribeUserEntry = dataObjectF.GetPropertyValue<DynamicObjectCollection>("UnsubscribeUserEntry", null).ToDictionary(x => x.GetPropertyValue<long>("UnSubscribeUserId_Id", 0), y => y);
+                Dictionary<long, DynamicObject> unsubscribeUserEntry = theme.GetPropertyValue<DynamicObjectCollection>("UnsubscribeUserEntry", null).ToDictionary(x => x.GetPropertyValue<long>("UnSubscribeUserId_Id", 0), y => y);
                 if (unsubscribeUserEntry.ContainsKey(Context.UserId))
                 {
                     return false;
                 }
                 else//已订阅或者分配
                 {
-                    Dictionary<long, DynamicObject> allocateUserEntry = dataObjectF.GetPropertyValue<DynamicObjectCollection>("AllocateUserEntry", null).ToDictionary(x => x.GetPropertyValue<long>("AllocateUserId_Id", 0), y => y);
-                    Dictionary<long, DynamicObject> subscribeUserEntry = dataObjectF.GetPropertyValue<DynamicObjectCollection>("SubscribeUserEntry", null).ToDictionary(x => x.GetPropertyValue<long>("SubscribeUserId_Id", 0), y => y);
+                    Dictionary<long, DynamicObject> allocateUserEntry = theme.GetPropertyValue<DynamicObjectCollection>("AllocateUserEntry", null).ToDictionary(x => x.GetPropertyValue<long>("AllocateUserId_Id", 0), y => y);
+                    Dictionary<long, DynamicObject> subscribeUserEntry = theme.GetPropertyValue<DynamicObjectCollection>("SubscribeUserEntry", null).ToDictionary(x => x.GetPropertyValue<long>("SubscribeUserId_Id", 0), y => y);
                     if (!(allocateUserEntry.ContainsKey(Context.UserId) || subscribeUserEntry.ContainsKey(Context.UserId)))
                     {
                         return false;
