@@ -65,14 +65,6 @@ namespace Kingdee.BOS.Core.DynamicForm
         }
 
         /// <summary>
-        /// 不指定行时，给最后新增行所在分录的第0行赋值
-        /// </summary>
-        public void SetValue(string key, object value)
-        {
-            SetValue(key, value, 0);
-        }
-
-        /// <summary>
         /// 给最后新增行所在分录的第row行赋值
         /// </summary>
         public void SetValue(string key, object value, int row)
